@@ -66,7 +66,7 @@ namespace Tests
         [Fact]
         public void StageIsWonWithStarsByTheHealthLeftAndLostWhenTheHeroDies()
         {
-            Assert.Equal((true, 3), Fight(EnemyKind.Gloamling, 1f));
+            Assert.Equal((true, 3), Fight(EnemyKind.Gloamling, 0.7f));
             Assert.Equal((true, 2), Fight(EnemyKind.Gloamling, 0.5f));
             Assert.Equal((true, 1), Fight(EnemyKind.Gloamling, 0.2f));
             Assert.Equal((false, 0), Fight(EnemyKind.MarrowKing, 0.01f));
