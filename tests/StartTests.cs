@@ -41,6 +41,18 @@ namespace Tests
             Assert.Equal(4, CharacterService.State(back, "riven").WeaponLevel);
             Assert.Equal(data.DailyDate, back.DailyDate);
 
+            // The next save takes the old one's place in a single step: save.json is never deleted.
+            var deleted = new List<string>();
+            var replaced = new System.Threading.ManualResetEventSlim();
+            using (var watch = new FileSystemWatcher(Path.GetDirectoryName(play.SavePath)) { EnableRaisingEvents = true })
+            {
+                watch.Deleted += (o, e) => deleted.Add(e.Name);
+                watch.Renamed += (o, e) => replaced.Set();
+                SaveSystem.Save(data);
+                Assert.True(replaced.Wait(5000));
+            }
+            Assert.DoesNotContain(Path.GetFileName(play.SavePath), deleted);
+
             File.WriteAllText(play.SavePath, "{ not json");
             play.Run("quit");
             Assert.Equal("{ not json", File.ReadAllText(play.SavePath + ".bak"));

@@ -46,10 +46,10 @@ namespace VeilWardens
                 // gravar num arquivo temporário e trocar no fim evita salvar meio-escrito
                 string tmp = PathFile + ".tmp";
                 File.WriteAllText(tmp, JsonUtility.ToJson(data, true));
-                // File.Move throws when the destination exists, so the old save is deleted first.
-                // A crash between delete and move leaves only the .tmp file.
-                if (File.Exists(PathFile)) File.Delete(PathFile);
-                File.Move(tmp, PathFile);
+                // File.Replace swaps the old save for the new one in a single step, so a crash
+                // never leaves the player without save.json; the first save has nothing to replace.
+                if (File.Exists(PathFile)) File.Replace(tmp, PathFile, null);
+                else File.Move(tmp, PathFile);
             }
             catch (Exception e) { Debug.LogError($"Falha ao salvar: {e.Message}"); }
         }

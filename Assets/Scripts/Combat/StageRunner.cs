@@ -127,8 +127,9 @@ namespace VeilWardens.Combat
             GameObject go = new GameObject(kind.ToString()); go.transform.SetParent(transform, false);
             // spawn just off a random side, never on top of the player
             float side = UnityEngine.Random.value < 0.5f ? -1f : 1f;
-            // 13 units to one side, clamped to the arena; near an edge the clamp can pull the
-            // spawn closer than 13, e.g. player at x=10 with side +1 gives 23, clamped to 14.
+            // 13 units to one side; when that side runs past the arena edge the other side is used,
+            // e.g. player at x=10 with side +1 would give 23, so the spawn is at -3.
+            if (Mathf.Abs(Player.transform.position.x + side * 13f) > ArenaHalfWidth) side = -side;
             float x = Mathf.Clamp(Player.transform.position.x + side * 13f, -ArenaHalfWidth, ArenaHalfWidth);
             go.transform.position = new Vector3(x, 0f, UnityEngine.Random.Range(-2f, 2f));
             EnemyAI ai = go.AddComponent<EnemyAI>();

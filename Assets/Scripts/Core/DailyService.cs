@@ -74,11 +74,11 @@ namespace VeilWardens.Core
         }
 
         /// <summary>
-        /// Eligibility is checked before spending. TrySpendEmbers ticks regeneration first, so it
-        /// can still refuse.
+        /// Regeneration is ticked first, so eligibility sees the embers earned since the last tick.
         /// </summary>
         public static bool TryEnter(SaveData s, string id, DateTime nowUtc)
         {
+            Economy.Tick(s, nowUtc);
             if (CannotEnterReason(s, id) != null) return false;
             var def = DailyData.Stages.First(d => d.Id == id);
             if (!Economy.TrySpendEmbers(s, def.EmberCost, nowUtc)) return false;

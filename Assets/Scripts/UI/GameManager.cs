@@ -378,7 +378,8 @@ namespace VeilWardens.UI
         private void StartStory(StageDef def)
         {
             // Embers are spent up front. A loss does not refund them, as the result screen tells
-            // the player.
+            // the player. Nothing is spent while another fight still runs.
+            if (runner != null) return;
             if (!Economy.TrySpendEmbers(save, def.EmberCost, DateTime.UtcNow))
             {
                 Toast("Brasas insuficientes (" + def.EmberCost + " necessárias)");
@@ -399,7 +400,8 @@ namespace VeilWardens.UI
         private void StartDaily(DailyDef def)
         {
             // Entry is consumed here, before the fight. The blocked-reason text is only fetched
-            // for the toast when entry fails.
+            // for the toast when entry fails. Nothing is spent while another fight still runs.
+            if (runner != null) return;
             if (!DailyService.TryEnter(save, def.Id, DateTime.UtcNow))
             {
                 Toast(DailyService.CannotEnterReason(save, def.Id) ?? "Não foi possível entrar");
