@@ -13,8 +13,6 @@ namespace Tests
     /// <summary>Each screen's job, played through the player's commands on GameManager as Boot starts it.</summary>
     public class PlayTests
     {
-        static string Today => DailyService.DateKey(DateTime.Now);
-
         static SaveData Cleared(string upTo, string leader = "riven", Action<SaveData> change = null) => Play.Today(s =>
         {
             foreach (var st in StoryData.AllStages.TakeWhile(x => x.Id != upTo)) StoryService.Complete(s, st.Id, 3);

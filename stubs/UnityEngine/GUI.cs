@@ -85,8 +85,9 @@ namespace UnityEngine
 
         static Drawn Draw(string text, GUIStyle style, bool button)
         {
-            if (style.richText) text = Tags.Replace(text ?? "", "");
-            var d = new Drawn { text = (text ?? "").Replace("\n", " | "), button = button, enabled = enabled };
+            text = text ?? "";
+            if (style.richText) text = Tags.Replace(text, "");
+            var d = new Drawn { text = text.Replace("\n", " | "), button = button, enabled = enabled };
             if (d.text.Length > 0 || button) Frame.Add(d);
             return d;
         }

@@ -207,10 +207,10 @@ namespace UnityEngine
     {
         public Shader shader;
         public Color color = Color.white;
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         public Material(Shader shader) { this.shader = shader; }
         public bool HasProperty(string property) => property == "_Color";
-        public void SetFloat(string property, float value) => floats[property] = value;
+        /// <summary>There is no renderer to read the value.</summary>
+        public void SetFloat(string property, float value) { }
     }
 
     public static class Resources
@@ -225,25 +225,13 @@ namespace UnityEngine
     {
         public TextureWrapMode wrapMode;
         public FilterMode filterMode;
-        Color[] pixels;
 
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { pixels = new Color[width * height]; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { }
 
-        public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
+        /// <summary>There is no renderer to read the pixels.</summary>
+        public void SetPixels(Color[] colors) { }
         public void Apply() { }
 
-        static Texture2D white;
-        public static Texture2D whiteTexture
-        {
-            get
-            {
-                if (white == null)
-                {
-                    white = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-                    white.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray());
-                }
-                return white;
-            }
-        }
+        public static Texture2D whiteTexture { get; } = new Texture2D(4, 4, TextureFormat.RGBA32, false);
     }
 }
