@@ -198,9 +198,9 @@ namespace VeilWardens.UI
             yield return new WaitForSecondsRealtime(1f);
 
             // 1) Todos os puppets
-            foreach (var d2 in CharacterData.All)
+            foreach (var d in CharacterData.All)
             {
-                ShowPreview(d2.Id, false);
+                ShowPreview(d.Id, false);
                 // Two frames per character give each puppet a chance to build and animate before
                 // the next one replaces it.
                 yield return null; yield return null;
@@ -825,7 +825,7 @@ namespace VeilWardens.UI
             GUI.Label(new Rect(170, 70, 500, 34), "Personagens", headStyle);
 
             // Coluna da esquerda: os cards dos personagens
-            float cy = 118f, cw = 380f, ch2 = 96f, cgap = 10f;
+            float cy = 118f, cw = 380f, ch = 96f, cgap = 10f;
             foreach (var d in CharacterData.All)
             {
                 bool unlocked = CharacterService.IsUnlocked(save, d.Id);
@@ -834,9 +834,9 @@ namespace VeilWardens.UI
                 string info = unlocked ? d.Title : "Bloqueado — vença a fase " + d.UnlockStage;
                 string tag = save.SelectedCharacter == d.Id ? "   <color=#FFB060>[líder]</color>" : "";
                 string label = d.Name + tag + "\n<size=15>" + info + (unlocked ? "   ·   Nv " + st.Level : "") + "</size>";
-                if (GUI.Button(new Rect(30, cy, cw, ch2), label, isView ? cardSelStyle : cardStyle))
+                if (GUI.Button(new Rect(30, cy, cw, ch), label, isView ? cardSelStyle : cardStyle))
                     viewedCharacter = d.Id;
-                cy += ch2 + cgap;
+                cy += ch + cgap;
             }
 
             // Coluna da direita: o painel do personagem selecionado
@@ -906,9 +906,9 @@ namespace VeilWardens.UI
             string[] lines = pendingStage.Intro;
             GUI.Box(new Rect(0, 0, W, H), "", boxStyle);
             GUI.Label(new Rect(0, 130, W, 50), pendingStage.Id + "  " + pendingStage.Name, new GUIStyle(headStyle) { fontSize = 36, alignment = TextAnchor.MiddleCenter });
-            var fine = new GUIStyle(labelStyle) { fontSize = 28, wordWrap = true, alignment = TextAnchor.MiddleCenter };
+            var centered = new GUIStyle(labelStyle) { fontSize = 28, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             // The clamp keeps the line index within the intro array.
-            GUI.Label(new Rect(160, 240, W - 320, 160), lines[Mathf.Clamp(dialogueLine, 0, lines.Length - 1)], fine);
+            GUI.Label(new Rect(160, 240, W - 320, 160), lines[Mathf.Clamp(dialogueLine, 0, lines.Length - 1)], centered);
 
             // On the last line, the continue button becomes the fight button.
             bool last = dialogueLine >= lines.Length - 1;
@@ -939,18 +939,18 @@ namespace VeilWardens.UI
             var big = new GUIStyle(titleStyle) { fontSize = 54, alignment = TextAnchor.MiddleCenter };
             big.normal.textColor = resultWin ? new Color(0.5f, 0.9f, 0.5f) : new Color(0.95f, 0.4f, 0.4f);
             GUI.Label(new Rect(box.x, box.y + 20, box.width, 70), resultWin ? "VITÓRIA" : "DERROTA", big);
-            var fine = new GUIStyle(labelStyle) { alignment = TextAnchor.MiddleCenter, wordWrap = true };
-            GUI.Label(new Rect(box.x, box.y + 95, box.width, 30), resultTitle, fine);
+            var centered = new GUIStyle(labelStyle) { alignment = TextAnchor.MiddleCenter, wordWrap = true };
+            GUI.Label(new Rect(box.x, box.y + 95, box.width, 30), resultTitle, centered);
 
             if (resultWin)
             {
                 // Assumes resultStars stays within 0–3, so the stars and dashes always total three
                 // characters.
-                GUI.Label(new Rect(box.x, box.y + 140, box.width, 30), "Estrelas: " + new string('*', resultStars) + new string('-', 3 - resultStars), fine);
-                GUI.Label(new Rect(box.x + 20, box.y + 190, box.width - 40, 60), "Recompensa: " + resultReward, fine);
+                GUI.Label(new Rect(box.x, box.y + 140, box.width, 30), "Estrelas: " + new string('*', resultStars) + new string('-', 3 - resultStars), centered);
+                GUI.Label(new Rect(box.x + 20, box.y + 190, box.width - 40, 60), "Recompensa: " + resultReward, centered);
             }
             else
-                GUI.Label(new Rect(box.x + 20, box.y + 160, box.width - 40, 60), "As Brasas gastas não voltam. Evolua seu personagem e tente de novo!", fine);
+                GUI.Label(new Rect(box.x + 20, box.y + 160, box.width - 40, 60), "As Brasas gastas não voltam. Evolua seu personagem e tente de novo!", centered);
 
             if (GUI.Button(new Rect(box.x + 200, box.y + 300, 200, 56), "Continuar", buttonStyle))
                 view = fightDaily != null ? View.Daily : View.Story;
