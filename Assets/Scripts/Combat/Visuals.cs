@@ -57,6 +57,6 @@ namespace VeilWardens.Combat
         /// <summary>
         /// An unparseable string gives magenta, a deliberately loud color.
         /// </summary>
-        public static Color Hex(string hex) { Color c; return ColorUtility.TryParseHtmlString(hex, out c) ? c : Color.magenta; }
+        public static Color Hex(string hex) => ColorUtility.TryParseHtmlString(hex, out Color c) ? c : Color.magenta;
     }
 }

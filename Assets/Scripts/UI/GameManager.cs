@@ -53,7 +53,7 @@ namespace VeilWardens.UI
             DontDestroyOnLoad(gameObject);
 
             // Smoke mode is turned on by a plain "-smoke" argument on the command line.
-            bool isSmoke = System.Linq.Enumerable.Contains(Environment.GetCommandLineArgs(), "-smoke");
+            bool isSmoke = Environment.GetCommandLineArgs().Contains("-smoke");
             if (isSmoke)
             {
                 // Teste não pode mexer no save do jogador de verdade.
@@ -84,7 +84,7 @@ namespace VeilWardens.UI
             SaveSystem.Save(save);
 
             if (isSmoke) StartCoroutine(Smoke());
-            if (System.Linq.Enumerable.Contains(Environment.GetCommandLineArgs(), "-shots")) StartCoroutine(Shots());
+            if (Environment.GetCommandLineArgs().Contains("-shots")) StartCoroutine(Shots());
         }
 
         /// <summary>
