@@ -231,7 +231,7 @@ namespace VeilWardens.UI
                 if (!CharacterService.Select(save, d.Id)) { errors[0]++; Debug.Log("SMOKE não selecionou " + d.Id); continue; }
                 // Refills embers so every character can afford stage 1-2 regardless of earlier
                 // spending.
-                save.Embers = 100;
+                save.Embers = Economy.MaxEmbers;
                 StartStory(StoryData.Find("1-2"));
                 yield return WaitFight("luta com " + d.Id, errors);
             }
@@ -600,8 +600,8 @@ namespace VeilWardens.UI
         private string EmberTimer()
         {
             // No timer is shown at the 100 cap, or when no regeneration start has been stored.
-            if (save.Embers >= 100 || save.EmberTicks == 0) return "";
-            var next = new DateTime(save.EmberTicks, DateTimeKind.Utc).AddSeconds(300);
+            if (save.Embers >= Economy.MaxEmbers || save.EmberTicks == 0) return "";
+            var next = new DateTime(save.EmberTicks, DateTimeKind.Utc).AddSeconds(Economy.SecondsPerEmber);
             double left = Math.Max(0, (next - DateTime.UtcNow).TotalSeconds);
             // Shows minutes and seconds until the next ember, counted from the stored tick plus
             // 300 s. For example, 125 s left shows "+1 em 2:05".
@@ -613,7 +613,7 @@ namespace VeilWardens.UI
             GUI.Box(new Rect(10, 8, W - 20, 46), "", boxStyle);
             GUI.Label(new Rect(28, 14, W - 40, 34),
                 "<color=#FFB060>Nv " + save.Level + "</color>   EXP " + save.Xp
-                + "     <color=#FF7A3C>Brasas</color> " + save.Embers + "/100" + EmberTimer()
+                + "     <color=#FF7A3C>Brasas</color> " + save.Embers + "/" + Economy.MaxEmbers + EmberTimer()
                 + "     <color=#C9B8A8>Cinzas</color> " + save.Ashes
                 + "     <color=#7FD6FF>Cristais</color> " + save.Crystals, labelStyle);
         }
@@ -866,12 +866,12 @@ namespace VeilWardens.UI
                 Level = st2.Level,
                 WeaponLevel = st2.WeaponLevel + 1
             };
-            GUI.Label(new Rect(px, py, pw, 26), "Nível <color=#FFB060>" + st2.Level + "</color>/30", labelStyle); py += 28;
+            GUI.Label(new Rect(px, py, pw, 26), "Nível <color=#FFB060>" + st2.Level + "</color>/" + CharacterData.MaxLevel, labelStyle); py += 28;
             GUI.Label(new Rect(px, py, pw, 26), "Vida  " + Mathf.RoundToInt(CharacterService.Hp(def, st2)) + Delta(CharacterService.Hp(def, st2), CharacterService.Hp(def, next)), labelStyle); py += 28;
             GUI.Label(new Rect(px, py, pw, 26), "Ataque  " + Mathf.RoundToInt(CharacterService.Atk(def, st2)) + Delta(CharacterService.Atk(def, st2), CharacterService.Atk(def, next)), labelStyle); py += 28;
             GUI.Label(new Rect(px, py, pw, 26), "Alcance  " + def.Range.ToString("0.0") + "     Velocidade  " + def.Speed.ToString("0.0"), labelStyle); py += 28;
             // A weapon level only affects attack, so only the attack delta is shown for it.
-            GUI.Label(new Rect(px, py, pw, 26), "Arma: " + def.Weapon + "  Nv <color=#FFB060>" + st2.WeaponLevel + "</color>/10"
+            GUI.Label(new Rect(px, py, pw, 26), "Arma: " + def.Weapon + "  Nv <color=#FFB060>" + st2.WeaponLevel + "</color>/" + CharacterData.MaxWeaponLevel
                 + Delta(CharacterService.Atk(def, st2), CharacterService.Atk(def, weaponNext)) + " atq", labelStyle); py += 36;
             GUI.Label(new Rect(px, py, pw, 26), "Q: " + def.SkillName, labelStyle); py += 26;
             GUI.Label(new Rect(px, py, pw, 44), def.SkillText + "  Recarga " + def.SkillCooldown + "s", smallStyle);
